@@ -18,6 +18,13 @@ namespace Brimeto.Ssi.Driver.CSharpDrivers.XSeries.Implementation
         private int _currentTaskId;
         private bool _canceled;
 
+        public SystemCalibrationReport(XSeriesSensorImpl sensor, SsiCalibrationBase calibrationBase)
+        {
+            _sensor = sensor;
+            _calibrationBase = calibrationBase;
+            _runner = new CalibrationRunner(new CalibrationStep(DoCalibration, CancelAction));
+        }
+
         private void CancelAction()
         {
             _canceled = true;
