@@ -37,7 +37,8 @@ namespace Brimeto.Ssi.Driver.CSharpDrivers.XSeries.Implementation
             var result = _report.BeginRunCalibration(new[] { _parameter }, null, null);
             Assert.True(SpinWait.SpinUntil(() => _instrument.IsTaskRunning(1), 3000));
             _report.Steps.Single().Cancel();
-            Assert.Throws<OperationCanceledException>(() => _report.EndRunCalibration(result));
+            var ex = Assert.Throws<OperationCanceledException>(() => _report.EndRunCalibration(result));
+            Assert.Equal("Operation has been canceled.", ex.Message);
         }
 
         [Fact]
