@@ -60,7 +60,7 @@ namespace Brimeto.Ssi.Driver.CSharpDrivers.XSeries.Implementation
             }
             catch (Exception ex)
             {
-                _sensor.LogAndThrowException(Logger.GetMethodName(), ex, "Failed to run system calibration report.", Array.Empty<object>());
+                _sensor.LogAndThrowException(Logger.GetMethodName(), ex, "Failed to run system calibration report.");
             }
 
             // Checked after the try block as well, so an error the instrument queued is raised
@@ -68,7 +68,7 @@ namespace Brimeto.Ssi.Driver.CSharpDrivers.XSeries.Implementation
             var error = _sensor.Instrument.RequestLastErrorExceptionAndDelete();
             if (error != null)
             {
-                _sensor.LogAndThrowException(Logger.GetMethodName(), error, "Failed to run system calibration report.", Array.Empty<object>());
+                _sensor.LogAndThrowException(Logger.GetMethodName(), error, "Failed to run system calibration report.");
             }
 
             // Tested last, so a logged failure or instrument error takes precedence over reporting

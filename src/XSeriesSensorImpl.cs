@@ -25,7 +25,7 @@ namespace Brimeto.Ssi.Driver.CSharpDrivers.XSeries.Implementation
             }
         }
 
-        public void LogAndThrowException(string methodName, Exception ex, string message, object[] args)
+        public void LogAndThrowException(string methodName, Exception ex, string message, params object[] args)
         {
             var text = string.Format(message, args);
             Trace.TraceError("{0}: {1} {2}", methodName, text, ex);
