@@ -55,8 +55,7 @@ namespace Brimeto.Ssi.Driver.CSharpDrivers.XSeries.Implementation
                 // WaitForTask is blocking.
                 _currentTaskId = taskStatus.Id;
                 _sensor.WaitForTask(taskStatus.Id);
-                var report = _sensor.Instrument.GetDiagnostics();
-                File.WriteAllText(reportFilePath, report);
+                File.WriteAllText(reportFilePath, _sensor.Instrument.GetDiagnostics());
             }
             catch (Exception ex)
             {
@@ -124,9 +123,7 @@ namespace Brimeto.Ssi.Driver.CSharpDrivers.XSeries.Implementation
             {
                 // Materialized once so the runner's steps all see the same parameters even if the
                 // sequence is lazy.
-                var parametersArray = parameters.ToArray();
-                var result = _runner.RunSteps(parametersArray);
-                if (result == CalibrationState.Canceled)
+                if (_runner.RunSteps(parameters.ToArray()) == CalibrationState.Canceled)
                     throw new OperationCanceledException("Operation has been canceled.");
             }
             finally
